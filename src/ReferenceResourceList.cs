@@ -11,4 +11,14 @@ public class ReferenceResourceList : MonoBehaviour {
     [InspectorButton("PopulateWithAllResources", "Populate with All Resources", true, DirtyObject = true)]
     [InspectorButton("ClearAll", "Clear All Resources", true, DirtyObject = true)]
     public UnityEngine.Object[] resources;
+
+    public void PopulateWithAllResources()
+    {
+        resources = Resources.LoadAll("");
+    }
+
+    public void ClearAll()
+    {
+        resources = new UnityEngine.Object[0];
+    }
 }

@@ -1,5 +1,6 @@
 using UnityEngine;
 using log4net;
+using DALVERO.Lightning;
 
 public class lightningSceneManager : MonoBehaviour
 {

@@ -213,6 +213,8 @@ namespace Merge
 
         void Update()
         {
+            ProcessTouch();
+
             // Checking ControllerCount first keeps the Home button read off the placeholder.
             if (ControllerCount > 0 && MSDK.Instance.GetController(0).GetButtonUp("Home"))
             {

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// A point of the monsters' paths through the house.
+/// </summary>
+public class MonsterNode : MonoBehaviour
+{
+}
