@@ -64,7 +64,7 @@ public static class Scenes
         return go;
     }
 
-    static void BuildBoot()
+    public static void BuildBoot()
     {
         loaded = "Boot";
         screens.Clear();
