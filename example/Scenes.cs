@@ -205,9 +205,12 @@ public static class Scenes
 
         continueScreen = AddScreen("Continue screen", canvas);
         Label("Text", continueScreen.transform, "Watch a video to keep your pages?");
+        // Each button closes the screen, then does its part.
         var watch = Make("Watch", continueScreen.transform, typeof(RectTransform), typeof(Button), typeof(WatchRewardedAd));
+        watch.GetComponent<Button>().onClick.AddListener(() => continueScreen.SetActive(false));
         watch.GetComponent<Button>().onClick.AddListener(watch.GetComponent<WatchRewardedAd>().ButtonClicked);
         var retry = Make("Retry", continueScreen.transform, typeof(RectTransform), typeof(Button), typeof(ResetLevel));
+        retry.GetComponent<Button>().onClick.AddListener(() => continueScreen.SetActive(false));
         retry.GetComponent<Button>().onClick.AddListener(retry.GetComponent<ResetLevel>().ButtonClicked);
         Set(chair, "ContinueScreen", continueScreen);
 
