@@ -131,6 +131,8 @@ namespace UnityEngine
         public static bool operator !=(Quaternion a, Quaternion b) { return !(a == b); }
         public override bool Equals(object o) { return o is Quaternion && this == (Quaternion)o; }
         public override int GetHashCode() { return n.GetHashCode(); }
+
+        public override string ToString() { return "(" + x.ToString("F5") + ", " + y.ToString("F5") + ", " + z.ToString("F5") + ", " + w.ToString("F5") + ")"; }
     }
 
     public struct Color
