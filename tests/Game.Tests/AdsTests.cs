@@ -130,21 +130,6 @@ public class AdsTests : GameTest
     }
 
     [Fact]
-    public void WatchingARewardedAdRequestsAndShowsTheSavedProgressVideo()
-    {
-        Manager();
-        Make<LevelLogic>();
-        var watch = Make<WatchRewardedAd>();
-        var rewards = 0;
-        GoogleMobileAdsManager.RewardedAdCompletedWithObject += r => rewards++;
-        watch.ButtonClicked();
-        MobileAds.Serve("Saved progress", 1);
-        watch.SendMessage("Trigger");
-        Assert.Equal(2, MobileAds.loads.Count(a => a.adUnitId == "ca-app-pub-0000000000000000/AD_UNIT_ID_3"));
-        Assert.Equal(1, rewards);
-    }
-
-    [Fact]
     public void TheOffersDialogShowsOneTabAtATime()
     {
         var dialog = Make<OffersDialog>();

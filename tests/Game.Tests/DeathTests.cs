@@ -15,13 +15,18 @@ public class DeathTests : GameTest
         Play(chapter);
         if (vr)
             LevelLogic.instance.mode = CameraController.Mode.VR;
+        P.Pounce();
+        Frame();
+        JumpScare();
+    }
+
+    void JumpScare()
+    {
         cam = Make<JumpScareCam>("Scare");
         cam.normalCamera = Make<Camera>("Normal", cam.transform);
         cam.vrCamera = Make<Camera>("VR", cam.transform);
         cam.length = 1;
         cam.gameObject.SetActive(false);
-        P.Pounce();
-        Frame();
         P.JumpScare(cam, Monster.Type.None);
         Frame();
     }
@@ -54,11 +59,7 @@ public class DeathTests : GameTest
         Assert.Equal(Progression.State.MONSTER_POUNCE, State);
         Assert.True(PlayerNodeController.instance.lookyLoosLocked);
 
-        cam = Make<JumpScareCam>("Scare");
-        cam.normalCamera = Make<Camera>("Normal", cam.transform);
-        cam.vrCamera = Make<Camera>("VR", cam.transform);
-        P.JumpScare(cam, Monster.Type.None);
-        Frame();
+        JumpScare();
         Assert.Equal(Progression.State.JUMP_SCARE, State);
         Assert.True(cam.normalCamera.gameObject.activeSelf);
         Assert.False(cam.vrCamera.gameObject.activeSelf);

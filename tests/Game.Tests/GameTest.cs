@@ -66,6 +66,11 @@ public abstract class GameTest : IDisposable
         return type.GetField(field, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).GetValue(target is Type ? null : target);
     }
 
+    protected static void SetStatic(Type type, string field, object value)
+    {
+        type.GetField(field, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, value);
+    }
+
     protected static Progression P { get { return Progression.instance; } }
     protected static Progression.State State { get { return (Progression.State)Get(P, "state"); } }
 

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Reflection;
 using Merge;
 using UnityEngine;
 using Xunit;
@@ -9,7 +8,7 @@ public class VrTests : GameTest
     // The controllers' initialisation is static in MSDK, so each test starts without it.
     static MSDK Fresh()
     {
-        typeof(MSDK).GetField("ControllersInitialized", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+        SetStatic(typeof(MSDK), "ControllersInitialized", false);
         return MSDK.Instance;
     }
 
@@ -193,8 +192,8 @@ public class VrTests : GameTest
 
     static MergeCameraController Camera(int[] initialized)
     {
-        typeof(MergeCameraController).GetField("rotationSet", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
-        typeof(MergeCameraController).GetField("defaultYaw", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, -1f);
+        SetStatic(typeof(MergeCameraController), "rotationSet", false);
+        SetStatic(typeof(MergeCameraController), "defaultYaw", -1f);
         Make<LevelLogic>();
         var cam = new GameObject("Cam");
         cam.transform.localRotation = Quaternion.Euler(0, 30, 0);
