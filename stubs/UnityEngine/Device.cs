@@ -109,7 +109,6 @@ namespace UnityEngine
         public static void SetInt(string key, int value) { values[key] = value; }
         public static string GetString(string key, string defaultValue = "") { return values.ContainsKey(key) ? (string)values[key] : defaultValue; }
         public static void SetString(string key, string value) { values[key] = value; }
-        public static bool HasKey(string key) { return values.ContainsKey(key); }
         public static void DeleteAll() { values.Clear(); }
         public static void Save() { }
     }

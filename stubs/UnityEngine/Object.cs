@@ -45,16 +45,13 @@ namespace UnityEngine
 
         public static T FindObjectOfType<T>() where T : Object { return Engine.Find<T>().FirstOrDefault(); }
 
+        // Copies a prefab's object tree into the scene.
         public static T Instantiate<T>(T original) where T : Object
         {
-            var component = original as Component;
-            var source = component != null ? component.gameObject : (GameObject)(Object)original;
             GameObject copy = null;
-            Engine.Build(() => copy = Engine.Clone(source));
-            return component != null ? (T)(Object)copy.components[source.components.IndexOf(component)] : (T)(Object)copy;
+            Engine.Build(() => copy = Engine.Clone((GameObject)(Object)original));
+            return (T)(Object)copy;
         }
-
-        public override string ToString() { return name; }
     }
 
     public class Component : Object
@@ -108,8 +105,6 @@ namespace UnityEngine
         internal bool activeSelfFlag = true, asset, persistent;
 
         public string tag = "Untagged";
-
-        public GameObject() : this("New Game Object") { }
 
         public GameObject(string name, params Type[] components)
         {

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -180,7 +179,9 @@ public class HouseAndBootTests : GameTest
     static void Split(bool onDevice, bool onStore, string content = "UnityFS bundle")
     {
         GeneratedBuildData.instance.androidData.isSplitToObb = true;
-        var root = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+        var root = Path.Combine(Path.GetTempPath(), "obb-test");
+        if (Directory.Exists(root))
+            Directory.Delete(root, true);
         GooglePlayDownloader.expansionFolder = Path.Combine(root, "device");
         GooglePlayDownloader.serverFolder = Path.Combine(root, "store");
         foreach (var folder in new[] { onDevice ? GooglePlayDownloader.expansionFolder : null, onStore ? GooglePlayDownloader.serverFolder : null }.Where(f => f != null))
