@@ -95,10 +95,20 @@ namespace UnityEngine
 
     public static class SystemInfo
     {
-        public static string deviceModel { get; set; } = "Stand-in phone";
-        public static int systemMemorySize { get; set; } = 2048;
+        public static string deviceModel { get; set; }
+        public static int systemMemorySize { get; set; }
         public static bool supportsLocationService { get; set; }
-        public static bool supportsGyroscope { get; set; } = true;
+        public static bool supportsGyroscope { get; set; }
+
+        static SystemInfo() { Reset(); }
+
+        internal static void Reset()
+        {
+            deviceModel = "Stand-in phone";
+            systemMemorySize = 2048;
+            supportsLocationService = false;
+            supportsGyroscope = true;
+        }
     }
 
     public static class PlayerPrefs
@@ -151,11 +161,6 @@ namespace UnityEngine
             quitRequested = false;
             openedURLs.Clear();
             logMessageReceived = null;
-            SystemInfo.deviceModel = "Stand-in phone";
-            SystemInfo.systemMemorySize = 2048;
-            SystemInfo.supportsLocationService = false;
-            SystemInfo.supportsGyroscope = true;
-            AndroidJavaObject.headsetOrientation = Quaternion.identity;
         }
     }
 

@@ -132,6 +132,8 @@ namespace UnityEngine
             Time.time = 0;
             Input.Reset();
             Application.Reset();
+            SystemInfo.Reset();
+            AndroidJavaObject.headsetOrientation = Quaternion.identity;
             PlayerPrefs.DeleteAll();
             Resources.Reset();
             Analytics.Analytics.events.Clear();
