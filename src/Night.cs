@@ -47,6 +47,11 @@ public class Night : MonoBehaviour
         lightningTimer = 0;
         victoryTime = 0;
         capturedMonster = null;
+        if (startWithoutBook)
+        {
+            MagicBook.instance.gameObject.SetActive(false);
+        }
+
         foreach (var action in GetComponentsInChildren<NightAction>())
         {
             action.Restart();

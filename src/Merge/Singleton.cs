@@ -41,5 +41,14 @@ namespace Merge
                 return instance;
             }
         }
+
+        // The subclass declares Awake, Start and Update, so a second instance is turned away here.
+        void OnEnable()
+        {
+            if (singletonEnforceSingleInstance && instance != null && instance != this)
+            {
+                Destroy(this);
+            }
+        }
     }
 }

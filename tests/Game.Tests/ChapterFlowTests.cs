@@ -174,7 +174,7 @@ public class ChapterFlowTests : GameTest
     public void TheBookCompletesOnceWhenThePagesMatchAndTheBookShowsWhenCollected()
     {
         Play(2, night => night.startWithoutBook = true);
-        MagicBook.instance.gameObject.SetActive(false);
+        Assert.False(MagicBook.instance.gameObject.activeSelf);
         CollectionManager.instance.CollectOne("book", "book");
         Frame();
         Assert.True(MagicBook.instance.gameObject.activeSelf);

@@ -45,6 +45,21 @@ public class VrTests : GameTest
     }
 
     [Fact]
+    public void ASceneMsdkBesideThePersistentOneDoesNotRun()
+    {
+        Fresh();
+        var count = 0;
+        MSDK.VoidDelegate left = () => count++;
+        MSDK.TriggerLeftTouchDown += left;
+        Engine.RegisterScene(0, "Other", () => new GameObject("MSDK").AddComponent<MSDK>());
+        Engine.LoadScene(0);
+        Input.touches = new[] { new Touch { phase = TouchPhase.Began } };
+        Frame();
+        MSDK.TriggerLeftTouchDown -= left;
+        Assert.Equal(1, count);
+    }
+
+    [Fact]
     public void ControllerEventsFireOnlyForTheirCase()
     {
         var msdk = Fresh();
