@@ -57,7 +57,7 @@ public class ArtRoom : MonoBehaviour {
         else
             roomtoSearch = darkChild;
 
-        Light l = roomtoSearch.GetComponentInChildren<Light>();
+        Light l = roomtoSearch ? roomtoSearch.GetComponentInChildren<Light>() : null;
         if (l)
             return l.transform.position;
 

@@ -18,7 +18,8 @@ public class ControllerStateIcons : MonoBehaviour
 		calibrationContainerTransform = transform.FindChild("Calibration-container");
 		if (calibrationContainerTransform != null)
 		{
-			calibrationIndicatorSpriteRender = calibrationContainerTransform.FindChild("Calibration-indicator").GetComponent<SpriteRenderer>();
+			Transform indicator = calibrationContainerTransform.FindChild("Calibration-indicator");
+			if (indicator) calibrationIndicatorSpriteRender = indicator.GetComponent<SpriteRenderer>();
 		}
 		animator = gameObject.GetComponent<Animator>();
 		// Polling starts only when every reference resolved, so a missing piece silently leaves

@@ -23,7 +23,7 @@ public class ObbPreloaderUI : MonoBehaviour {
     }
     
     const string WRITE_STORAGE_PERMISSION = "android.permission.WRITE_EXTERNAL_STORAGE";
-    const string READ_STORAGE_PERMISSION = "android.permission.WRITE_EXTERNAL_STORAGE";
+    const string READ_STORAGE_PERMISSION = "android.permission.READ_EXTERNAL_STORAGE";
 
 	public bool loadMainSceneAsync;
     
@@ -48,6 +48,7 @@ public class ObbPreloaderUI : MonoBehaviour {
 
     LoaderState loaderState;
     GooglePlayDownloader.DownloadProgress downloadState = GooglePlayDownloader.DownloadProgress.STATE_IDLE;
+    bool downloadScreenClosed;
 	
     private void Awake() {
         
@@ -168,13 +169,23 @@ public class ObbPreloaderUI : MonoBehaviour {
     IEnumerator WaitForDownload(string expansionFilePath) {
         string mainObbPath = null;
         // This polls every half second until the main OBB path exists. Only then does reading from
-        // disk start.
+        // disk start. Back from the store's download screen without it, the download failed.
         while (mainObbPath == null) {
             yield return new WaitForSeconds(.5f);
             mainObbPath = GooglePlayDownloader.GetMainOBBPath(expansionFilePath);
+            if (mainObbPath == null && downloadScreenClosed) {
+                loaderState = LoaderState.ErrorDownloading;
+                RefreshUi();
+                yield break;
+            }
         }
 
         StartCoroutine(ReadObbFromDisk(mainObbPath));
+    }
+    
+    // The store's download screen pauses the app; resuming while Downloading means it closed.
+    void OnApplicationPause(bool paused) {
+        downloadScreenClosed = !paused && loaderState == LoaderState.Downloading;
     }
     
     IEnumerator ReadObbFromDisk(string mainPath) {
@@ -225,6 +236,7 @@ public class ObbPreloaderUI : MonoBehaviour {
                 Debug.LogError("ObbPreloaderUI(): Cannot find OBB file, external storage is not available.");
                 loaderState = LoaderState.ErrorContentNotAvailable;
                 RefreshUi();
+                return;
             }
 
             string mainPath = GooglePlayDownloader.GetMainOBBPath(expansionFilePath);

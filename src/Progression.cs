@@ -1068,7 +1068,8 @@ public class Progression : MonoBehaviour
         iReset = true;
 
         // NOTE: 2016-12-20 - Load title if you've completed Chapter 5 and not seen Chapter 6 yet
-        if (night == 6 && !GoogleMobileAdsManager.HasWatchedBonusChapterMovie)
+        // Only where there is a Chapter 6; past the final chapter the branch below resets to 0.
+        if (night == 6 && night <= totalNights && !GoogleMobileAdsManager.HasWatchedBonusChapterMovie)
         {
             // bit of cludgy code
             if (uiRef.isValid)

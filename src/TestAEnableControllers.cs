@@ -7,13 +7,15 @@ public class TestAEnableControllers : MonoBehaviour {
 
 	// Use this for initialization
 	void Start () {
-		// Subscribes to a static event and never unsubscribes, so the handler outlives this
-		// component unless removed elsewhere.
 		MSDK.URLParametersReceived += new MSDK.URLParametersReceivedDelegate(ActOnURLParameterChange);
 
 		Singleton<MSDK>.Instance.InitControllers();
 	}
 	
+	void OnDestroy () {
+		MSDK.URLParametersReceived -= ActOnURLParameterChange;
+	}
+
 	// Update is called once per frame
 	void Update () {
 	

@@ -109,7 +109,11 @@ public class TypewriterScreen : MonoBehaviour
         {
             // continueAction runs once more than 5 seconds have passed since the queue emptied.
             if (finishTimer > 5.0f)
-                continueAction();
+            {
+                Action action = continueAction;
+                continueAction = null;
+                action();
+            }
             finishTimer += Time.deltaTime;
         }
     }

@@ -31,8 +31,7 @@ public class UIDraggable : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndD
     private void SetDraggedPosition(PointerEventData data)
     {
         currentDragPosition = data.pointerCurrentRaycast.worldPosition;
-        // Zero marks the start of a drag, so the first event moves by the previous delta rather
-        // than a fresh one.
+        // Zero marks the start of a drag, whose first event does not move.
         if (lastDragPosition != Vector3.zero)
         {
             dragDelta = (currentDragPosition - lastDragPosition);
@@ -51,8 +50,8 @@ public class UIDraggable : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndD
 
     public void OnEndDrag(PointerEventData eventData)
     {
-        // Resets only the last position; dragDelta keeps its old value into the next drag.
         lastDragPosition = Vector3.zero;
+        dragDelta = Vector3.zero;
     }
 
     /// <summary>

@@ -13,16 +13,18 @@ public class WeaponController : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Assumes every colliding object has a Renderer; reading material makes a per-object material
+	/// Colours only objects that have a Renderer; reading material makes a per-object material
 	/// instance.
 	/// </summary>
 	void OnCollisionEnter(Collision collision)
 	{
-		collision.gameObject.GetComponent<Renderer>().material.color = Color.green;
+		Renderer objectRenderer = collision.gameObject.GetComponent<Renderer>();
+		if (objectRenderer) objectRenderer.material.color = Color.green;
 	}
 
 	void OnCollisionExit(Collision collision)
 	{
-		collision.gameObject.GetComponent<Renderer>().material.color = Color.gray;
+		Renderer objectRenderer = collision.gameObject.GetComponent<Renderer>();
+		if (objectRenderer) objectRenderer.material.color = Color.gray;
 	}
 }

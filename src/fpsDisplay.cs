@@ -41,8 +41,9 @@ public class fpsDisplay : MonoBehaviour {
         runningAvg = Mathf.Lerp(runningAvg, currentFps, .1f);
         int fpsInt = Mathf.RoundToInt(runningAvg);
 
-        // When the rounded average is unchanged, text and colour both stay as they are.
-        if(prevFpsInt == fpsInt) return;
+        // When the rounded average is unchanged and no warning colour waits to clear, text and
+        // colour both stay as they are.
+        if(prevFpsInt == fpsInt && popDisplayTimer > popDisplayTime) return;
         
         if(!Statics.MemoizedFps.TryGetValue(fpsInt, out fpsText)) {
             fpsText = fpsInt.ToString();

@@ -79,13 +79,17 @@ public class GooglePlayDownloader
         return File.Exists(path) ? path : null;
     }
 
+    // The store's download screen pauses the app while it copies the file, then closes.
     public static void FetchOBB()
     {
+        UnityEngine.Engine.Broadcast("OnApplicationPause", true);
         var source = Path.Combine(serverFolder, ObbName("main"));
-        if (expansionFolder == null || !File.Exists(source))
-            return;
-        Directory.CreateDirectory(expansionFolder);
-        File.Copy(source, Path.Combine(expansionFolder, ObbName("main")), true);
+        if (expansionFolder != null && File.Exists(source))
+        {
+            Directory.CreateDirectory(expansionFolder);
+            File.Copy(source, Path.Combine(expansionFolder, ObbName("main")), true);
+        }
+        UnityEngine.Engine.Broadcast("OnApplicationPause", false);
     }
 
     internal static void Reset()

@@ -103,12 +103,12 @@ namespace Merge
                 return controllerList[index];
             else
             {
-                // Appends at the end, so the new controller only lands at index when the list
-                // already holds index entries.
+                // The list grows with empty slots, so the new controller lands at its index.
                 if (ControllerCount >= index + 1)
                 {
                     MergeController newController = new MergeController(index);
-                    controllerList.Add(newController);
+                    while (controllerList.Count <= index) controllerList.Add(null);
+                    controllerList[index] = newController;
                     return newController;
                 }
                 else
@@ -186,12 +186,11 @@ namespace Merge
                             OriginatingAppURI = val.ToLower();
                         }
                     }
-                    // Fires once per parameter inside the loop, each time with the list gathered
-                    // so far.
-                    if (URLParametersReceived != null)
-                    {
-                        URLParametersReceived(urlList);
-                    }
+                }
+                // Fires once, with every parameter of the link.
+                if (URLParametersReceived != null)
+                {
+                    URLParametersReceived(urlList);
                 }
             }
         }
@@ -238,9 +237,9 @@ namespace Merge
                     Vector2 hitPoint = touch.position;
                     float middleScreen = Screen.width / 2f;
 
-                    // Compares the touch's y against half the screen width, with a 5-pixel buffer
+                    // Compares the touch's x against half the screen width, with a 5-pixel buffer
                     // favouring the right side.
-                    if (hitPoint.y < middleScreen - leftrightInputBuffer)
+                    if (hitPoint.x < middleScreen - leftrightInputBuffer)
                     {
                         TouchLeftBegin();
                     }

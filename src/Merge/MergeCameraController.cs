@@ -227,7 +227,7 @@ namespace Merge
 
         private void AttachGyro()
         {
-            gyroEnabled = true;
+            gyroEnabled = SystemInfo.supportsGyroscope;
             UpdateCalibration();
         }
 
@@ -265,6 +265,7 @@ namespace Merge
                 {
                     AndroidJavaObject currentActivity = unityPlayer.GetStatic<AndroidJavaObject>("currentActivity");
                     float[] sensorValuesFloatArray = mergeComJavaClass.CallStatic<float[]>("syvoNoGetOrientation", new object[] { currentActivity });
+                    currentActivity.Dispose();
                     float x = sensorValuesFloatArray[0];
                     float y = sensorValuesFloatArray[1];
                     float z = sensorValuesFloatArray[2];

@@ -12,7 +12,7 @@ using Xunit;
 
 public class HouseAndBootTests : GameTest
 {
-    const string Storage = "android.permission.WRITE_EXTERNAL_STORAGE";
+    static readonly string[] Storage = { "android.permission.WRITE_EXTERNAL_STORAGE", "android.permission.READ_EXTERNAL_STORAGE" };
 
     [Fact]
     public void ArtRoomsRegisterByNameAndLightTheirChildren()
@@ -211,7 +211,7 @@ public class HouseAndBootTests : GameTest
     public void WithThePermissionAnObbOnTheDeviceIsReadAndBackQuits()
     {
         Split(true, false);
-        AndroidPermissionsManager.granted.Add(Storage);
+        AndroidPermissionsManager.granted.UnionWith(Storage);
         Boot();
         Assert.True(Shown("Progress animation"));
         Input.keysDown.Add("escape");
@@ -224,7 +224,7 @@ public class HouseAndBootTests : GameTest
     public void WithoutAnObbTheDownloadFetchesItFromTheStore()
     {
         Split(false, true);
-        AndroidPermissionsManager.grantedOnRequest.Add(Storage);
+        AndroidPermissionsManager.grantedOnRequest.UnionWith(Storage);
         Boot();
         Assert.True(Shown("Download panel"));
         Scenes.preloader.button_quit.onClick.Invoke();
@@ -241,15 +241,18 @@ public class HouseAndBootTests : GameTest
     [InlineData("refused", "The game's content could not be read.")]
     [InlineData("unreadable", "The game's content could not be read.")]
     [InlineData("no storage", "The game's content is not available.")]
+    [InlineData("download", "The download failed.")]
     public void PreloaderErrorsShowTheErrorPanelWithTheirText(string failure, string text)
     {
         Split(failure == "unreadable", false, "not a bundle");
         if (failure != "refused")
-            AndroidPermissionsManager.granted.Add(Storage);
+            AndroidPermissionsManager.granted.UnionWith(Storage);
         if (failure == "no storage")
             GooglePlayDownloader.expansionFolder = null;
         Boot();
-        Run(0.1f);
+        if (failure == "download")
+            Scenes.preloader.button_download.onClick.Invoke();
+        Run(0.6f);
         Assert.True(Shown("Error panel"));
         Assert.Equal(text, Scenes.preloader.text_error.text);
         Assert.False(MainLoaded);

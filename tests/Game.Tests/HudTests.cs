@@ -130,7 +130,7 @@ public class HudTests : GameTest
         Assert.Equal(0, continued);
         Assert.False(Shown(slots[2]));
         Run(0.8f);
-        Assert.True(continued > 0);
+        Assert.Equal(1, continued);
 
         screen.Show(default(ManagedEntryRef), new List<ManagedEntryRef> { Scenes.Entry("again") }, null);
         screen.Hide(1);
@@ -194,11 +194,11 @@ public class HudTests : GameTest
         Engine.Frame(0.2f);
         Engine.Frame(0f);
         Assert.Equal("1", text.text);
-        Assert.Equal(fps.below20, text.color);
+        Assert.Equal(fps.below10, text.color);
 
         Engine.Frame(0.01f);
         Assert.Equal("11", text.text);
-        Assert.Equal(fps.below20, text.color);
+        Assert.Equal(fps.below10, text.color);
         for (var i = 0; i < 5; i++)
             Engine.Frame(0.01f);
         Assert.Equal(fps.noSpikes, text.color);
@@ -224,7 +224,7 @@ public class HudTests : GameTest
         drag.OnBeginDrag(pointer);
         at(11, 10);
         drag.OnDrag(pointer);
-        Assert.Equal(new Vector3(5, 2, 0), drag.transform.position);
+        Assert.Equal(new Vector3(3, 1, 0), drag.transform.position);
 
         var loose = Scenes.Make("Loose", null, typeof(RectTransform)).AddComponent<UIDraggable>();
         drag.OnBeginDrag(pointer);

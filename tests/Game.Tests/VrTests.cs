@@ -33,10 +33,12 @@ public class VrTests : GameTest
         msdk.InitControllers();
         Assert.True(msdk.IsControllerConnected());
         Assert.Equal(1, msdk.ControllerCount);
-        Assert.Equal(0, msdk.GetController(0).index);
-        Assert.Same(msdk.GetController(0), msdk.GetController(0));
         Assert.Same(msdk.GetController(1), msdk.GetController(2));
         Assert.Equal(-1, msdk.GetController(1).index);
+        Connect();
+        Assert.Equal(1, msdk.GetController(1).index);
+        Assert.Equal(0, msdk.GetController(0).index);
+        Assert.Same(msdk.GetController(0), msdk.GetController(0));
 
         Engine.RegisterScene(0, "Other", () => new GameObject("Other"));
         Engine.LoadScene(0);
@@ -90,7 +92,7 @@ public class VrTests : GameTest
         Assert.True(MSDK.UniversalMenu);
         Assert.False(MSDK.HasSeenHealthAndSafety);
         Assert.Equal("some.app", MSDK.OriginatingAppURI);
-        Assert.Equal(new[] { 1, 2, 3, 4, 1, 2, 3, 3 }, counts);
+        Assert.Equal(new[] { 4, 3 }, counts);
     }
 
     [Fact]
@@ -111,7 +113,7 @@ public class VrTests : GameTest
         Frame();
         MSDK.TriggerLeftTouchDown -= left;
         MSDK.TriggerRightTouchDown -= right;
-        Assert.Equal("LR", sides);
+        Assert.Equal("RL", sides);
 
         MSDK.CurrentAppURI = "game://";
         msdk.InitControllers();
@@ -251,6 +253,12 @@ public class VrTests : GameTest
         Assert.Equal(Quaternion.Euler(0, 40, 0), cam.transform.localRotation);
         Application.isEditor = false;
         Engine.Broadcast("OnApplicationPause", false);
+        Frame();
+        Assert.Equal(Quaternion.Euler(0, 30, 0), cam.transform.localRotation);
+
+        SystemInfo.supportsGyroscope = false;
+        AndroidJavaObject.headsetOrientation = Quaternion.Euler(20, 0, 0);
+        cam.ResetForwardDirection();
         Frame();
         Assert.Equal(Quaternion.Euler(0, 30, 0), cam.transform.localRotation);
     }
