@@ -135,24 +135,22 @@ namespace Merge
         {
             // Only the text after the first '?' is read; a link with no query string changes
             // nothing.
-            String[] s1 = message.Split('?');
-            if (s1.Length > 1)
+            String[] urlParts = message.Split('?');
+            if (urlParts.Length > 1)
             {
-                String s2 = s1[1];
-                String[] paramsStrings = s2.Split('&');
+                String[] paramsStrings = urlParts[1].Split('&');
                 List<KeyValuePair<string, string>> urlList = new List<KeyValuePair<string, string>>();
-                foreach (String s3 in paramsStrings)
+                foreach (String paramString in paramsStrings)
                 {
                     // A pair needs an '='; with more than one, text after the second '=' is
                     // dropped.
-                    String[] s4 = s3.Split('=');
-                    if (s4.Length > 1)
+                    String[] keyAndValue = paramString.Split('=');
+                    if (keyAndValue.Length > 1)
                     {
-                        String key = s4[0];
-                        String val = s4[1];
+                        String key = keyAndValue[0];
+                        String val = keyAndValue[1];
 
-                        KeyValuePair<string, string> p = new KeyValuePair<string, string>(key, val);
-                        urlList.Add(p);
+                        urlList.Add(new KeyValuePair<string, string>(key, val));
 
                         // Keys and values are matched case-insensitively; values other than true
                         // or false leave the flag as it was.
