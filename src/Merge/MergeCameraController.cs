@@ -37,7 +37,7 @@ namespace Merge
 
             compassInitialized = false;
 
-            Screen.sleepTimeout = -1;
+            Screen.sleepTimeout = SleepTimeout.NeverSleep;
             Application.targetFrameRate = 300;
             
             if (fadeInWhenInitialized) {
@@ -183,9 +183,7 @@ namespace Merge
             if (gyroEnabled)
             {
                 // For android
-                Quaternion q2 = GetGyroTracking();
-
-                this.transform.localRotation = cameraBase * q2;
+                this.transform.localRotation = cameraBase * GetGyroTracking();
             }
         }
 
@@ -249,15 +247,12 @@ namespace Merge
 
         public Quaternion GetGyroTracking()
         {
-            Quaternion newQ;
-            newQ = AndroidGyroTracking();
-            return newQ;
+            return AndroidGyroTracking();
         }
 
         Quaternion AndroidGyroTracking()
         {
-            Quaternion newQ;
-            newQ = new Quaternion();
+            Quaternion newQ = new Quaternion();
 #if UNITY_ANDROID
             using (AndroidJavaClass mergeComJavaClass = new AndroidJavaClass("com.jalbevik.SyvoNo.SyvoNoBridge"))
             {
