@@ -8,17 +8,16 @@ public class UIHUDManager : MonoBehaviour
     private Vector3 startTransformLocalPosition;
     private Vector3 startHUDPanelLocalPosition;
     /// <summary>
-    /// Applied to the local y axis, so the HUD sits 2.7 units along the attached object's up
-    /// direction.
+    /// The HUD sits 2.7 units below the attached object, along its local y axis.
     /// </summary>
-    private float horizontalOffset = -2.7f;
+    private float verticalOffset = -2.7f;
 
     private void Start()
     {
         // Must run first: the start positions below are recorded in the attached object's local
         // space.
         transform.parent = attachToObject.transform;
-        transform.localPosition = new Vector3(0f, horizontalOffset, 0f);
+        transform.localPosition = new Vector3(0f, verticalOffset, 0f);
         transform.localRotation = Quaternion.identity;
 
         startTransformLocalPosition = transform.localPosition;
