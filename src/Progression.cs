@@ -609,14 +609,14 @@ public class Progression : MonoBehaviour
 
         // The player is returned to the room's safe node, or failing that the current node; with
         // no room, null is passed.
-        var safePlayerRoom = default(PlayerNode);
+        PlayerNode safePlayerNode = null;
         if (PlayerNodeController.instance.currentNode != null &&
             PlayerNodeController.instance.currentNode.room != null)
         {
             var playerRoom = PlayerNodeController.instance.currentNode.room;
             if (playerRoom != null)
             {
-                safePlayerRoom = playerRoom.safeNode != null
+                safePlayerNode = playerRoom.safeNode != null
                     ? playerRoom.safeNode
                     : PlayerNodeController.instance.currentNode;
             }
@@ -641,7 +641,7 @@ public class Progression : MonoBehaviour
         }
 
         PlayerNodeController.instance.Restart();
-        activeNight.RestartPlayer(safePlayerRoom);
+        activeNight.RestartPlayer(safePlayerNode);
 
         scareCam = null;
 
