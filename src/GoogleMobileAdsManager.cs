@@ -333,7 +333,6 @@ public class GoogleMobileAdsManager : MonoBehaviour
         if (args != null)
         {
             string type = args.Type;
-            double amount = args.Amount;
             //I can switch on a type here.
 
             if (String.Compare(type, "VR Unlocked", StringComparison.OrdinalIgnoreCase) == 0)

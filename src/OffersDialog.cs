@@ -9,8 +9,7 @@ public class OffersDialog : MonoBehaviour {
 	void Start () {
 
 		for (int i = 0; i < offerTabs.Length; i++) {
-			bool b = i == 0;
-			offerTabs[i].SetActive(b);
+			offerTabs[i].SetActive(i == 0);
 		}
 	}
 	
@@ -22,8 +21,7 @@ public class OffersDialog : MonoBehaviour {
 	/// </summary>
 	public void ButtonOffer(int tab){
 		for (int i = 0; i < offerTabs.Length; i++) {
-			bool b = i == tab;
-			offerTabs[i].SetActive(b);
+			offerTabs[i].SetActive(i == tab);
 		}
 	}
 }

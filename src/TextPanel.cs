@@ -33,8 +33,7 @@ public class TextPanel : MonoBehaviour
 
         // The object is activated before typing starts, so the typewriter component is live.
         gameObject.SetActive(true);
-        string[] args = new string[0];
-        typing.BeginDisplayMode(text.GetLocalizedParamString(args));
+        typing.BeginDisplayMode(text.GetLocalizedParamString(new string[0]));
     }
 
     public void Deactivate()

@@ -39,7 +39,7 @@ public class UIDraggable : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndD
 
         // Moves in world space by the raycast hit delta, so the panel follows the pointer across
         // the hit surface.
-        rectTransform.position += new Vector3(dragDelta.x, dragDelta.y, dragDelta.z);
+        rectTransform.position += dragDelta;
 
         lastDragPosition = currentDragPosition;
     }
